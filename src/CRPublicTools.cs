@@ -626,6 +626,8 @@ namespace DCRBL
                                 }
 
                                 int.TryParse(dsChkMand.Tables[3].Rows[0]["CATEGORY_ID"].ToString(), out iCategoryId);
+                                if (!oDsReq.Tables[0].Columns.Contains("CR_REF_NO")) oDsReq.Tables[0].Columns.Add("CR_REF_NO");
+                                oDsReq.Tables[0].Rows[0]["CR_REF_NO"] = sDcrRefNo;
                                 iRetVal = CreateCR(iObjType, ref iDCRID, iCategoryId, oDsReq, oDs, ref sErr);
 
                                 if (iRetVal == -1)
@@ -650,7 +652,7 @@ namespace DCRBL
                                 #endregion
 
                                 NumberGenerator.NumberGen oNumGenObj = new NumberGenerator.NumberGen(ref oTools);
-                                iRetVal = oNumGenObj.Update_Status(oDsUpdateFlag);
+                                iRetVal = oNumGenObj.Update_Status(sDCRRef_No == "" ? this.oDsUpdateFlag : oDsUpdateFlag);
 
                                 if (iWfTeamId == 0)
                                 {
@@ -2219,7 +2221,7 @@ namespace DCRBL
                                 sSql[0] = string.Empty;
 
                                 sSql[0] = "UPDATE CR_OBJECTS SET " +
-                                " NEXT_REVISION_NO ='" + oTools.CompileSQL(oDsReq.Tables[0].Rows[0]["NEXT_REVISION_NO"].ToString()) + "'" +
+                                " NEXT_REVISION_NO ='" + oTools.CompileSQL(dr["NEXT_REVISION_NO"].ToString()) + "'" +
                                 ",NEXT_USER_REV_NO_VALUE ='" +
                                 oTools.CompileSQL(dr["NEXT_USER_REV_NO"].ToString()) + "'";
                                 if (dr["NEXT_LCS_CODE"].ToString() != string.Empty)
@@ -2299,7 +2301,7 @@ namespace DCRBL
                                     iRetVal = 0;
                                     sSql[0] = "INSERT INTO CR_ROUTING_USERS(CR_ID, " +
                                         "OBJECT_ID, OBJECT_TYPE, LOGIN_NAME)" +
-                                        "SELECT DISTINCT " + oRw["CR_ID"] + "," +
+                                        "SELECT DISTINCT " + iDCRID + "," +
                                         oRw["OBJECT_ID"] + ",'" +
                                         oTools.CompileSQL(oRw["OBJECT_TYPE"].ToString()) + "', RH.SENT_TO" +
                                         " FROM WF_RUN WR " +
@@ -3121,11 +3123,11 @@ namespace DCRBL
             try
             {
                 if (!oDsRevDetails.Tables[0].Columns.Contains("NEXT_REVISION_NO") ||
-                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_USER_REV_NO_VALUE") ||
+                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_USER_REV_NO") ||
                     !oDsRevDetails.Tables[0].Columns.Contains("NEXT_LCS_CODE") ||
                     !oDsRevDetails.Tables[0].Columns.Contains("NEXT_LCS_REV_SERIES_ID") ||
-                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_USER_REV_NO_INDEX") ||
-                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_REV_NO_INDEX") ||
+                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_LCS_REV_INDEX") ||
+                    !oDsRevDetails.Tables[0].Columns.Contains("NEXT_REV_INDEX") ||
                     !oDsRevDetails.Tables[0].Columns.Contains("IS_LCS_USER_REV_NO_OVERRIDEN")
                     )
                 {
@@ -3133,7 +3135,7 @@ namespace DCRBL
                 }
                 sSql[0] = "UPDATE CR_OBJECTS SET " +
                 " NEXT_REVISION_NO ='" + oTools.CompileSQL(oDsRevDetails.Tables[0].Rows[0]["NEXT_REVISION_NO"].ToString()) + "'" +
-                    ",NEXT_USER_REV_NO ='" + oTools.CompileSQL(oDsRevDetails.Tables[0].Rows[0]["NEXT_USER_REV_NO"].ToString()) + "'";
+                    ",NEXT_USER_REV_NO_VALUE ='" + oTools.CompileSQL(oDsRevDetails.Tables[0].Rows[0]["NEXT_USER_REV_NO"].ToString()) + "'";
                 if (oDsRevDetails.Tables[0].Rows[0]["NEXT_LCS_CODE"].ToString() != string.Empty)
                 {
                     sSql[0] = sSql[0] + ",NEXT_LCS_CODE ='" +
@@ -3146,12 +3148,12 @@ namespace DCRBL
                 }
                 if (oDsRevDetails.Tables[0].Rows[0]["NEXT_LCS_REV_INDEX"].ToString() != string.Empty)
                 {
-                    sSql[0] = sSql[0] + ",NEXT_LCS_REV_INDEX =" +
+                    sSql[0] = sSql[0] + ",NEXT_USER_REV_NO_INDEX =" +
                     oDsRevDetails.Tables[0].Rows[0]["NEXT_LCS_REV_INDEX"].ToString();
                 }
                 if (oDsRevDetails.Tables[0].Rows[0]["NEXT_REV_INDEX"].ToString() != string.Empty)
                 {
-                    sSql[0] = sSql[0] + ",NEXT_REV_INDEX =" +
+                    sSql[0] = sSql[0] + ",NEXT_REV_NO_INDEX =" +
                     oDsRevDetails.Tables[0].Rows[0]["NEXT_REV_INDEX"].ToString();
                 }
                 if (oDsRevDetails.Tables[0].Rows[0]["IS_LCS_USER_REV_NO_OVERRIDEN"].ToString() != string.Empty)
@@ -3390,7 +3392,7 @@ namespace DCRBL
                         && oInputParam.Tables[1].Rows.Count > 1)
                     {
                         DataSet dsResult = new DataSet();
-                        dsResult.Merge(oInputParam.Tables[0]);
+                        dsResult.Merge(oInputParam.Tables[1]);
                         sErrMsg = "Failed to create CR.";
                         Return = oUtilities.CreateErrorTable(ref dsResult, ref sErr);
                         if (Return == -1 && sErr.Length > 0)

@@ -56,7 +56,10 @@ namespace Utilities
         }
 
         /// <summary>1 where "do not show this again" was chosen, else 0.</summary>
-        public int IDoNotShowMessage { get; private set; }
+        public int IDoNotShowMessage
+        {
+            get { return bShowMailConfigure && chkDoNotShow.Checked ? 1 : 0; }
+        }
 
         /// <summary>The rows of the users checked when OK was pressed; none after Cancel.</summary>
         public DataSet PropoDsUsers { get; private set; }
@@ -68,7 +71,6 @@ namespace Utilities
                 oDtChosen.ImportRow(oDtUsers.Rows[iIndex]);
             PropoDsUsers = new DataSet();
             PropoDsUsers.Tables.Add(oDtChosen);
-            IDoNotShowMessage = bShowMailConfigure && chkDoNotShow.Checked ? 1 : 0;
             DialogResult = DialogResult.OK;
         }
     }

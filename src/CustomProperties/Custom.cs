@@ -19,7 +19,8 @@ namespace CustomProperties
         /// Loads the properties defined for the genealogy, with the values stored for the CR iObjectId
         /// (none for 0), into one table (FIELD_NAME, DATA_TYPE, LOV_TYPE, IS_MANDATORY, CHAR_VALUE) in
         /// oDsValues; with bShowDialog, shows them, when there are any, for the user to enter values
-        /// (editable where iEditable is 1), laid out over iColumns columns of the grid's width.
+        /// (editable where iEditable is 1). iColumns and iNewObject choose among the host's layouts of
+        /// the dialog; this dialog has one.
         /// </summary>
         public int ShowCustomCharValues(int iGenoKey, int iObjectId, int iColumns, ref DataSet oDsValues, int iEditable,
             int iNewObject, bool bShowDialog, ref string sErr)
@@ -51,7 +52,6 @@ namespace CustomProperties
                         {
                             oColumn.Visible = oColumn.Name == "FIELD_NAME" || oColumn.Name == "CHAR_VALUE";
                             oColumn.ReadOnly = oColumn.Name != "CHAR_VALUE";
-                            oColumn.FillWeight = oColumn.Name == "CHAR_VALUE" ? iColumns : 1;
                         }
                     };
                     btnOK.Click += delegate { grdValues.EndEdit(); oForm.BindingContext[oDt].EndCurrentEdit(); };

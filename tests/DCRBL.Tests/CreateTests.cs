@@ -63,14 +63,17 @@ namespace DCRBL.Tests
             int iCrId = 0;
             string sErr = "";
             List<string> lstBoxes;
-            Exec("INSERT INTO CUSTOM_PROPERTY_DEF VALUES (5, 1, 'Cost centre', 1, 0, 1)");
-            Assert.Equal(-1, Create(1, 0, Request(1, 0), 0, ref iCrId, ref sErr, out lstBoxes));
-            Assert.Equal(new[] { "Custom properties", WMsg.MsgManager.GetMessage("M_6390") }, lstBoxes);
-            Exec("DELETE FROM CUSTOM_PROPERTY_DEF");
             Assert.Equal(-1, Create(1, 0, Request(1, 0), 0, ref iCrId, ref sErr, out lstBoxes, CM.EDCR_ORIGINS.eWORKSPACE));
             Assert.Equal("You cannot create a new CR from workspace (305111)", sErr);
             Assert.Empty(lstBoxes);
+            Exec("INSERT INTO CUSTOM_PROPERTY_DEF VALUES (5, 1, 'Cost centre', 1, 0, 1)");
+            Assert.Equal(-1, Create(1, 0, Request(1, 0), 0, ref iCrId, ref sErr, out lstBoxes));
+            Assert.Equal(new[] { "Custom properties", WMsg.MsgManager.GetMessage("M_6390") }, lstBoxes);
             Assert.Equal("0", Value("SELECT COUNT(*) FROM CR_MST"));
+            Exec("UPDATE CUSTOM_PROPERTY_DEF SET IS_MANDATORY = 0");
+            Assert.Equal(1, Create(1, 0, Request(1, 0), 0, ref iCrId, ref sErr, out lstBoxes));
+            Assert.Equal(2, lstBoxes.Count);
+            Assert.Equal("Cost centre:", Value("SELECT CONCAT(CHAR_FIELD, ':', CHAR_VALUE) FROM CR_CUSTOM_PROPERTY WHERE CR_ID = " + iCrId));
         }
 
         [Fact]
@@ -92,6 +95,10 @@ namespace DCRBL.Tests
             Assert.Equal(-1, Create(1, 0, Request(1, 0, iCrId), 0, ref iOpenCr, ref sErr, out lstBoxes));
             Assert.StartsWith("This object have a Forwarded Change Request", sErr);
             Assert.Equal("3", Value("SELECT COUNT(*) FROM CR_REQUEST_DET"));
+            Exec("INSERT INTO CUSTOM_PROPERTY_DEF VALUES (5, 1, 'Cost centre', 1, 0, 1); INSERT INTO BOM_HDR VALUES (6, 2, 2, 0, 0, 1, 40)");
+            Assert.Equal(-1, Create(6, 8, Request(6, 8), 1, ref iCrId, ref sErr, out lstBoxes));
+            Assert.Equal(new[] { WMsg.MsgManager.GetMessage("M_6390") + "\nEnter a value for Cost centre." }, lstBoxes);
+            Assert.Equal("0", Value("SELECT COUNT(*) FROM CR_OBJECTS WHERE OBJECT_ID = 6"));
         }
 
         [Fact]

@@ -89,6 +89,8 @@ namespace DCRBL.Tests
             Assert.Equal(WMsg.MsgManager.GetMessage("M_7696"), Refusal(2, 2));
             Exec("UPDATE CONFIG_CR SET AUTO_CN = 1, CN_REL_TYPE = 3; INSERT INTO DCN_MST VALUES (1, 1); INSERT INTO DCN_OBJECTS VALUES (1, 3, 8, 0)");
             Assert.Equal(WMsg.MsgManager.GetMessage("M_584"), Refusal(8, 3));
+            Exec("DELETE FROM DCN_OBJECTS; DROP TABLE WF_RUN");
+            Assert.Equal(WMsg.MsgManager.GetMessage("M_4480"), Refusal(8, 3));
         }
 
         private static DataTable Objects(string sIdColumn, params int[] iIds)

@@ -2301,7 +2301,7 @@ namespace DCRBL
                                     iRetVal = 0;
                                     sSql[0] = "INSERT INTO CR_ROUTING_USERS(CR_ID, " +
                                         "OBJECT_ID, OBJECT_TYPE, LOGIN_NAME)" +
-                                        "SELECT DISTINCT " + iDCRID + "," +
+                                        "SELECT DISTINCT " + (iDCRID > 0 ? (object)iDCRID : oRw["CR_ID"]) + "," +
                                         oRw["OBJECT_ID"] + ",'" +
                                         oTools.CompileSQL(oRw["OBJECT_TYPE"].ToString()) + "', RH.SENT_TO" +
                                         " FROM WF_RUN WR " +

@@ -2161,6 +2161,8 @@ namespace DCRBL
                         if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                             return -1;
                     }
+                    else
+                        iDCRID = iDCR_ID;
                     iTrnStarted = oTools.DBTransaction("B", ref sErr);
 
                     if (iIsAddingToExistingDCR == 1 && !bIsForFastTrack)   //Attach Document object to existing DCR object
@@ -2301,7 +2303,7 @@ namespace DCRBL
                                     iRetVal = 0;
                                     sSql[0] = "INSERT INTO CR_ROUTING_USERS(CR_ID, " +
                                         "OBJECT_ID, OBJECT_TYPE, LOGIN_NAME)" +
-                                        "SELECT DISTINCT " + (iDCRID > 0 ? (object)iDCRID : oRw["CR_ID"]) + "," +
+                                        "SELECT DISTINCT " + iDCRID + "," +
                                         oRw["OBJECT_ID"] + ",'" +
                                         oTools.CompileSQL(oRw["OBJECT_TYPE"].ToString()) + "', RH.SENT_TO" +
                                         " FROM WF_RUN WR " +

@@ -162,11 +162,21 @@ namespace DCRBL.Tests
             oDs.Tables[0].Rows[0]["NEXT_REVISION_NO"] = "1";
             oDs.Tables[0].Rows[1]["NEXT_REVISION_NO"] = "7";
             oDs.Tables[0].Rows[1]["NEXT_USER_REV_NO"] = "G";
+            oCR.FolderID = 12;
             Assert.Equal(1, Run(() => oCR.CreateNewDCR(CM.EDCR_ORIGINS.eOBJECT, ref iCrId, oDs, 1, false, null, ref sErr), out lstBoxes));
             Assert.Equal(new[] { "New object(s)/request(s) added to an existing CR successfully" }, lstBoxes);
             Assert.Equal("1,7", Value("SELECT GROUP_CONCAT(NEXT_REVISION_NO ORDER BY OBJECT_ID) FROM CR_OBJECTS WHERE CR_ID = 5"));
             Assert.Equal("G", Value("SELECT NEXT_USER_REV_NO_VALUE FROM CR_OBJECTS WHERE OBJECT_ID = 4"));
             Assert.Equal("100,101", Value("SELECT GROUP_CONCAT(REQUEST_ID ORDER BY REQUEST_ID) FROM CR_REQUEST_DET WHERE CR_ID = 5"));
+            Exec("INSERT INTO WF_RUN VALUES (1, 'BOM', 3, 1, 0); INSERT INTO WF_RUN_ROUTING_HISTORY VALUES (1, 'bob')");
+            DataSet oDsFast = Request(3, 8, 5);
+            oDsFast.Tables[0].Rows[0]["TEAM_ID"] = 1;
+            oCR.bIsForFastTrack = true;
+            Assert.Equal(1, Run(() => oCR.CreateNewDCR(CM.EDCR_ORIGINS.eOBJECT, ref iCrId, oDsFast, 1, true, null, ref sErr), out lstBoxes));
+            Assert.Equal(5, iCrId);
+            Assert.Equal("5|bob", Value("SELECT CONCAT_WS('|', CR_ID, LOGIN_NAME) FROM CR_ROUTING_USERS WHERE OBJECT_ID = 3"));
+            Assert.Equal("5,5", Value("SELECT GROUP_CONCAT(OBJECT_ID) FROM ACTIVITY_LOG WHERE DESCRIPTION = 'New Change request created'"));
+            Assert.Equal("5", Value("SELECT GROUP_CONCAT(OBJECT_ID) FROM PERSONAL_FOLDER_OBJECTS WHERE FOLDER_ID = 12"));
         }
 
         [Fact]

@@ -937,15 +937,15 @@ namespace DCRBL
                 }
                 sSQL[0] = "*,  SELECT DISTINCT '' as _W_SEARCH_RESULT_ID,1 as _W_SEARCH_RESULT_SEL," +
                     "USER_MSTR.LOGIN_NAME,'User With Manage Right ' as ACTION,0 as IS_MANDATORY, " +
-                    "USER_MSTR.USER_NAME,USER_MSTR.EXT_MAIL_ID ,'"
-                    + strMailSubject + "' as SUBJECT,'" + strMailMessage + " ' as MESSAGE  FROM   SEC_MODULE_USER" +
+                    "USER_MSTR.USER_NAME,USER_MSTR.EXT_MAIL_ID ,"
+                    + "@p0 as SUBJECT,'" + strMailMessage + " ' as MESSAGE  FROM   SEC_MODULE_USER" +
                     " INNER JOIN  USER_MSTR ON SEC_MODULE_USER.LOGIN_NAME =USER_MSTR.LOGIN_NAME  where   " +
                     "MODULE_ID = 5"
                     + " and  CAN_EDIT = 1 ";
                 strSqlq = sSQL[0];
                 sSQL = new string[1];
                 sSQL[0] = strSqlq;
-                eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg);
+                eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
                 int oNotify = GetDonotShowOptionForCR_Creation();
                 if (oNotify == 0)
                 {
@@ -965,6 +965,7 @@ namespace DCRBL
                                 + " ELSE BEGIN UPDATE MESSAGE_SETTING SET SEND_MAIL_ON_CR_CREATION=" + oForm.IDoNotShowMessage + " WHERE LOGIN_NAME='" + oTools.CompileSQL(oTools.LoginName) + "' END ";
                         iRetVal = oTools.ExecuteSQL(oTools.Native, sSQL, ref sReturn, ref strErrMsg);
                     }
+                    oForm.Dispose();
                 }
                 else if (oNotify == 2)
                 {
@@ -1122,20 +1123,21 @@ namespace DCRBL
                 strMailMessage = Nucleus_GateWay.CNucleusTools.AlignText(lstMessage, ":");
                 strMailMessage = oTools.CompileSQL(strMailMessage);
                 sSQL[0] = "*, SELECT DISTINCT '' as _W_SEARCH_RESULT_ID,1 as _W_SEARCH_RESULT_SEL,USER_MSTR.LOGIN_NAME,'CR submitted for your perusal' as ACTION,0 as IS_MANDATORY, " +
-                        "USER_MSTR.USER_NAME,USER_MSTR.EXT_MAIL_ID ,'" + strMailSubject + "' as SUBJECT,'" + strMailMessage + " ' as MESSAGE  FROM CR_FORWARD_USERS " +
+                        "USER_MSTR.USER_NAME,USER_MSTR.EXT_MAIL_ID ,@p0 as SUBJECT,'" + strMailMessage + " ' as MESSAGE  FROM CR_FORWARD_USERS " +
                         "INNER JOIN USER_MSTR ON CR_FORWARD_USERS.LOGIN_NAME =USER_MSTR.LOGIN_NAME where " +
                         "CR_ID = " + iDCR_ID;
 
                 strSqlq = sSQL[0];
                 sSQL = new string[1];
                 sSQL[0] = strSqlq;
-                eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg);
+                eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
 
                 Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, Shared.NucleusEnumerators.Nucleus_Objects.CHANGE_MANAGEMENT);
                 oForm.Text = " Send mail on CR Submit";
                 oForm.IObjectId = iDCR_ID;
                 oForm.ShowDialog();
                 oDsSelUser = oForm.PropoDsUsers;
+                oForm.Dispose();
                 if (oDsSelUser != null && oDsSelUser.Tables.Count != 0 && oDsSelUser.Tables[0].Rows.Count != 0)
                 {
                     DataSet dsTemp = oDsSelUser.Copy();
@@ -1736,6 +1738,7 @@ namespace DCRBL
                     iErrorFound = 0;
                     int.TryParse(oDS.Tables[0].Rows[iCnt]["PART_ID"].ToString(), out iObjID1);
                     drObj = oDtObjStat.Select(" OBJECT_ID=" + iObjID1 + " and OBJECT_TYPE=2");
+                    drError = null;
                     if (drObj.Length > 0)
                     {
                         drError = drObj[0];
@@ -1934,6 +1937,7 @@ namespace DCRBL
                     iErrorFound = 0;
                     int.TryParse(oDS.Tables[0].Rows[iCnt]["IDOC_ID"].ToString(), out iObjID);
                     drObj = oDtObjStat.Select(" OBJECT_ID=" + iObjID + " and OBJECT_TYPE=0");
+                    drError = null;
                     if (drObj.Length > 0)
                     {
                         drError = drObj[0];
@@ -2155,6 +2159,7 @@ namespace DCRBL
                     {
                         int.TryParse(dsTemp.Tables[0].Rows[0]["CATEGORY_ID"].ToString(), out iGENOKeyRel);
                     }
+                    iTrnStarted = oTools.DBTransaction("B", ref sErr);
                     if (iIsAddingToExistingDCR == 0)
                     {
                         iRetVal = CreateCR(0, ref iDCRID, iGENOKeyRel, oDsReq, dsChkMandCustPropComb, ref sErr);
@@ -2163,7 +2168,6 @@ namespace DCRBL
                     }
                     else
                         iDCRID = iDCR_ID;
-                    iTrnStarted = oTools.DBTransaction("B", ref sErr);
 
                     if (iIsAddingToExistingDCR == 1 && !bIsForFastTrack)   //Attach Document object to existing DCR object
                     {
@@ -2211,12 +2215,12 @@ namespace DCRBL
                             arlstSqlQueries.Add(sSql[0]);
 
                             if (iObjectType == (int)SecurLib.Nucleus_Objects.DOCUMENT &&
-                                (oDsReq.Tables[0].Columns.Contains("NEXT_REVISION_NO") ||
-                                oDsReq.Tables[0].Columns.Contains("NEXT_USER_REV_NO") ||
-                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_CODE") ||
-                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_REV_SERIES_ID") ||
-                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_REV_INDEX") ||
-                                oDsReq.Tables[0].Columns.Contains("NEXT_REV_INDEX") ||
+                                (oDsReq.Tables[0].Columns.Contains("NEXT_REVISION_NO") &&
+                                oDsReq.Tables[0].Columns.Contains("NEXT_USER_REV_NO") &&
+                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_CODE") &&
+                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_REV_SERIES_ID") &&
+                                oDsReq.Tables[0].Columns.Contains("NEXT_LCS_REV_INDEX") &&
+                                oDsReq.Tables[0].Columns.Contains("NEXT_REV_INDEX") &&
                                 oDsReq.Tables[0].Columns.Contains("IS_LCS_USER_REV_NO_OVERRIDEN")
                                 ))
                             {
@@ -2710,7 +2714,7 @@ namespace DCRBL
                         bRight = false;
                         if (oNewSecurity == null) oNewSecurity = new WSecurity.CSecurity(ref oTools);
                         bRight = oNewSecurity.SM_CheckSecurity
-                            (SecurLib.Nucleus_Objects.DOCUMENT, int.Parse(voObjID.ToString()),
+                            (SecurLib.Nucleus_Objects.DOCUMENT, int.Parse(oDataRow["OBJECT_ID"].ToString()),
                             oTools.LoginName, WSecurity.CSecurity.SecurityAccess.CERTIFY, ref sErr);
                         if (bRight == false)
                         {
@@ -3431,13 +3435,15 @@ namespace DCRBL
                     else if ((int)ReturnCode == -1 && sErrMsg.Length > 0)
                     {
                         MessageBox.Show(sErrMsg, oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                        return Return;
+                        return -1;
                     }
                 }
                 return Return;
             }
-            catch (Exception)
+            catch (Exception oEx)
             {
+                sErr = oEx.Message;
+                Return = -1;
             }
             return Return;
         }

@@ -155,6 +155,12 @@ namespace DCRBL.Tests
             Assert.Equal(1, oCR.GetUserDocumentSecurity(1, null, true, true));
             Assert.Equal(1, oCR.GetObjectCRRaiseSecurity(1, 0, null, true, true));
             Assert.Equal(1, oCR.GetBOMRight(3, WSecurity.CSecurity.SecurityAccess.UPDATE));
+            Exec("INSERT INTO FILE_INDEX VALUES (2, NULL); INSERT INTO DOC_INFO (IDOC_ID, FILE_ID, GENO_KEY) VALUES (4, 2, 11)");
+            DataSet oDsInCr = new DataSet();
+            oDsInCr.Tables.Add("DCR_SHEETS").Columns.AddRange(new[] { new DataColumn("OBJECT_ID"), new DataColumn("OBJECT_TYPE") });
+            oDsInCr.Tables[0].Rows.Add(4, 0);
+            Assert.Equal(-1, Run(() => oCR.GetObjectCRRaiseSecurity(1, 0, oDsInCr, false, true), out lstBoxes));
+            Assert.Equal(new[] { WMsg.MsgManager.GetMessage("M_4887") + " (305171)" }, lstBoxes);
             Shared.Tools oBobTools = new Shared.Tools("bob");
             CRPublicTools oBob = new CRPublicTools(ref oBobTools);
             Assert.Equal(-1, Run(() => oBob.GetUserDocumentSecurity(1, null, false, false), out lstBoxes));

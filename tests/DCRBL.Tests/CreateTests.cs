@@ -74,6 +74,14 @@ namespace DCRBL.Tests
             Assert.Equal(1, Create(1, 0, Request(1, 0), 0, ref iCrId, ref sErr, out lstBoxes));
             Assert.Equal(2, lstBoxes.Count);
             Assert.Equal("Cost centre:", Value("SELECT CONCAT(CHAR_FIELD, ':', CHAR_VALUE) FROM CR_CUSTOM_PROPERTY WHERE CR_ID = " + iCrId));
+            DataSet oDsStale = Request(2, 2);
+            oDsStale.Tables[0].Rows[0]["INT_REV_NO"] = 5;
+            Assert.Equal(-1, Create(2, 2, oDsStale, 0, ref iCrId, ref sErr, out lstBoxes));
+            Assert.Equal(new[] { "Custom properties", "Failed to create CR: The object was not found at this revision." }, lstBoxes);
+            oDsStale.Tables[0].Rows[0]["OBJECT_TYPE"] = System.DBNull.Value;
+            Assert.Equal(-1, Create(2, 2, oDsStale, 0, ref iCrId, ref sErr, out lstBoxes));
+            Assert.NotEqual("", sErr);
+            Assert.Equal("1", Value("SELECT COUNT(*) FROM CR_MST"));
         }
 
         [Fact]
@@ -177,6 +185,10 @@ namespace DCRBL.Tests
             Assert.Equal("5|bob", Value("SELECT CONCAT_WS('|', CR_ID, LOGIN_NAME) FROM CR_ROUTING_USERS WHERE OBJECT_ID = 3"));
             Assert.Equal("5,5", Value("SELECT GROUP_CONCAT(OBJECT_ID) FROM ACTIVITY_LOG WHERE DESCRIPTION = 'New Change request created'"));
             Assert.Equal("5", Value("SELECT GROUP_CONCAT(OBJECT_ID) FROM PERSONAL_FOLDER_OBJECTS WHERE FOLDER_ID = 12"));
+            oCR.bIsForFastTrack = false;
+            DataSet oDsPartial = Request(4, 0, 5);
+            oDsPartial.Tables[0].Columns.Add("NEXT_REVISION_NO");
+            Assert.Equal(1, Run(() => oCR.CreateNewDCR(CM.EDCR_ORIGINS.eOBJECT, ref iCrId, oDsPartial, 1, false, null, ref sErr), out lstBoxes));
         }
 
         [Fact]
@@ -187,6 +199,8 @@ namespace DCRBL.Tests
             List<string> lstBoxes;
             Assert.Equal(-1, Run(() => oCR.CreateNewDCR(CM.EDCR_ORIGINS.eOBJECT, ref iCrId, Rows(0, 1, 0, 99), 0, false, null, ref sErr), out lstBoxes));
             Assert.Equal(new[] { "Change Requests" }, lstBoxes);
+            Assert.Equal(-1, Run(() => oCR.CreateNewDCR(CM.EDCR_ORIGINS.eWORKSPACE, ref iCrId, Rows(0, 1, 2, 2), 0, false, null, ref sErr), out lstBoxes));
+            Assert.StartsWith("You cannot create a new CR from workspace", sErr);
             Assert.Equal("0", Value("SELECT COUNT(*) FROM CR_MST"));
         }
     }

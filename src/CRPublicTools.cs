@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -81,31 +80,22 @@ namespace DCRBL
             int iRetVal = 0;
             int iTrnStarted = 0;
             Shared.Enumerators.ChangeManagement.EDCR_STATUS eDcrStatus = Shared.Enumerators.ChangeManagement.EDCR_STATUS.eUNKNOWN;
-            WBizLogics.CBom oBOM = new WBizLogics.CBom();
             int iRetVal1 = -1;
             int iDCRCreationStatus = -1;
             int iRefCreationStatus = 0;
             int iDCRID = -1;
-            int i = 0;
             int j = 0;
             int iWfTeamId = 0;
             string sCommitInfo = "Creating New DCR failed...\n\n";
             string[] sSql;
             string[] sNonQryStrings = null;
-            string sReqId = string.Empty;
             string[] strSqlArr = null;
-            DataSet dsChkMandCustPropComb = null;
             DataSet oDs = new DataSet();
             DataSet dsTempRevSeriesId = null;
-            DataSet dsResult;
-            int iObjID = 0;
             string strWFTwCurDate = "";
             string sDcrRefNo = "";
-            string sLoginName = "";
-            string sNameDate = "";
             int iRevisionNo = 0;
             int iMaxCRID = -1;
-            int iExistingCR = 0;
             string strSQLGenKey = string.Empty;
             int iRefGenKey = 0;
             Utilities.BOMTools oBomTools = new Utilities.BOMTools(ref oTools);
@@ -113,7 +103,6 @@ namespace DCRBL
             DataSet dsRequests = null;
             DataRow oRw = null;
             int iObjectType = -1, iCategoryId = -1;
-            System.Collections.ArrayList arlstSqlQueries = new System.Collections.ArrayList();
             DataSet dsChkMand = new DataSet();
             try
             {
@@ -284,7 +273,6 @@ namespace DCRBL
                                 }
 
                                 dsRequests = null;
-                                WSecurity.Tools oSecTools = new WSecurity.Tools(ref oTools);
                                 if (bIsForFastTrack)
                                 {
                                     bRight = false;
@@ -361,7 +349,6 @@ namespace DCRBL
                                     throw new Exception("Failed to read Part Genealogy.");
                                 }
 
-                                WSecurity.Tools oSecTools = new WSecurity.Tools(ref oTools);
                                 if (bIsForFastTrack)
                                 {
                                     bRight = false;
@@ -471,7 +458,6 @@ namespace DCRBL
                                 }
                                 else
                                     sDcrRefNo = sDCRRef_No;
-                                sLoginName = oTools.LoginName;
                                 iRevisionNo = int.Parse(dsChkMand.Tables[1].Rows[0]["REVISION_NO"].ToString());
 
                                 if (iIsAddingToExistingDCR == 1)
@@ -593,7 +579,6 @@ namespace DCRBL
                                 }
                                 else
                                     sDcrRefNo = sDCRRef_No;
-                                sLoginName = oTools.LoginName;
                                 iRevisionNo = int.Parse(dsChkMand.Tables[1].Rows[0]["REVISION_NO"].ToString());
 
                                 //Check here if there exists an open CR with same object
@@ -867,12 +852,9 @@ namespace DCRBL
         /// <returns>Returns 1 if success else -1</returns>
         public int SendMailOnDCRCreation(int iDCR_ID, string sDCR_NO, int iAddedtoExistingCR, DataTable oDtObjects)
         {
-            DataSet ua;
-            DataSet oDsUsers = new DataSet();
             DataSet oDsTmpUsers = new DataSet();
             DataSet oDsSelUser = new DataSet();
             string[] sSQL = new string[1];
-            Shared.Enumerators.ChangeManagement.EDCR_STATUS eDcrStatus = Shared.Enumerators.ChangeManagement.EDCR_STATUS.eUNKNOWN;
             int iRetVal = -1;
             string strErrMsg = string.Empty;
             int iRows = 0;
@@ -883,14 +865,12 @@ namespace DCRBL
             string strText = string.Empty;
             string strMailMessage = string.Empty;
             string strPresDate = string.Empty;
-            int iScheduleKeyVal = 0;
             int iMailId = 0;
             string sObjType = string.Empty;
             int iObjType = -1;
             int iObjectId = -1;
             sObjType = string.Empty;
 
-            WBizLogics.CEnum.ReturnCodes eRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             WBizLogics.CEnum.ReturnCodes eModuleRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             try
             {
@@ -1093,12 +1073,9 @@ namespace DCRBL
         /// <returns>Returns 1 if success else -1</returns>
         public int SendMailOnDCRSubmit(int iDCR_ID, string sDCR_NO)
         {
-            DataSet ua;
-            DataSet oDsUsers = new DataSet();
             DataSet oDsTmpUsers = new DataSet();
             DataSet oDsSelUser = new DataSet();
             string[] sSQL = new string[1];
-            WBizLogics.CEnum.ReturnCodes eRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             WBizLogics.CEnum.ReturnCodes eModuleRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             string strErrMsg = string.Empty;
             int iRows = 0;
@@ -1106,7 +1083,6 @@ namespace DCRBL
             string strMailSubject = string.Empty;
             string strMailMessage = string.Empty;
             string strPresDate = string.Empty;
-            int iScheduleKeyVal = 0;
             int iMailId = 0;
 
             List<string> lstMessage = new List<string>();
@@ -1725,7 +1701,7 @@ namespace DCRBL
                 oDtObjStat.Columns.Add("ERROR", typeof(string));
                 oDtObjStat.PrimaryKey = new DataColumn[] { oDtObjStat.Columns["OBJECT_ID"], oDtObjStat.Columns["OBJECT_TYPE"] };
                 int iObjID1 = 0, iErrorFound = 0;
-                DataRow[] drObj = null, drErrRow = null, drDcrRow = null;
+                DataRow[] drObj = null, drErrRow = null;
                 DataRow drError = null;
                 int iAutoCN = 0, iCNRel = 0;
                 if (oDS.Tables[2].Rows.Count > 0 && oDS.Tables[3].Rows.Count > 0)
@@ -1840,8 +1816,6 @@ namespace DCRBL
             int iRetVal = -1;
             string[] strQry;
             DataSet oDS = null;
-            bool bWFavail = false;
-            int iWFStatus = -1;
             string strfilter = string.Empty, strObjID = string.Empty;
             int iApprovedByCeo = -1;
             string sCEOErr = string.Empty;
@@ -1924,7 +1898,7 @@ namespace DCRBL
                 oDtObjStat.PrimaryKey = new DataColumn[] { oDtObjStat.Columns["OBJECT_ID"], oDtObjStat.Columns["OBJECT_TYPE"] };
                 int iObjID = 0, iErrorFound = 0;
                 int iOpenCR = 0;
-                DataRow[] drObj = null, drErrRow = null, drDcrRow = null;
+                DataRow[] drObj = null, drErrRow = null;
                 DataRow drError = null;
                 int iAutoCN = 0, iCNRel = 0;
                 if (oDS.Tables[2].Rows.Count > 0 && oDS.Tables[3].Rows.Count > 0)
@@ -2091,7 +2065,6 @@ namespace DCRBL
         {
             int iTrnStarted = 0;
             int iRefCreationStatus = 0;
-            WBizLogics.CBom oBOM = new WBizLogics.CBom();
             int iRetVal = -1;
             int iRetVal1 = -1;
             int iDCRCreationStatus = -1;
@@ -2100,19 +2073,12 @@ namespace DCRBL
             string[] sSql;
             string[] sNonQryStrings = null;
             string sCommitInfo = string.Empty;
-            DataSet dsGenKey = null;
-            int iGenoKey = 0;
-            string sGENOKeyFIlter = string.Empty;
-            Utilities.BOMTools oBomTools = new Utilities.BOMTools(ref oTools);
             Utilities.DocumentTools oDocTools = new Utilities.DocumentTools(ref oTools);
             System.Collections.ArrayList arlstSqlQueries = new System.Collections.ArrayList();
             DataRow dr = null;
-            int iObjectType = -1, iCategoryId = -1;
+            int iObjectType = -1;
             DataSet dsTemp = new DataSet();
             DataSet dsChkMandCustPropComb = new DataSet();
-            DataSet dsTempRevSeriesId = null;
-            DataSet dsSchemaTbls = new DataSet();
-            string strErrMsg = string.Empty;
 
             try
             {
@@ -2532,8 +2498,6 @@ namespace DCRBL
             int iRetVal = 1;
             string sErr = "";
             bRight = false;
-            LevelManager.LevelSecurity oSec = new LevelManager.LevelSecurity(ref oTools);
-            WSecurity.Tools oSecTools = new WSecurity.Tools(ref oTools);
             try
             {
                 if (oNewSecurity == null) oNewSecurity = new WSecurity.CSecurity(ref oTools);
@@ -2616,14 +2580,6 @@ namespace DCRBL
         {
             int iRetVal = -1;
             string sErr = "";
-            WSecurity.Tools oSecTools = new WSecurity.Tools(ref oTools);
-            WBizLogics.CBom oBomTools = new WBizLogics.CBom();
-            int iBOMId = 0;
-            string sGENOKeyFIlter = string.Empty;
-            string[] sSql = new string[1];
-            int iGENOKey = 0;
-            Utilities.BOMTools oTools1 = new Utilities.BOMTools(ref oTools);
-            DataRow oRw;
             if (voObjID == null)
             {
                 if (vbShowMessage)
@@ -2797,7 +2753,6 @@ namespace DCRBL
         public int GetMaxID()
         {
             string strErrMsg = string.Empty;
-            DataSet oDs = null;
             int iStatus = -1;
 
             try
@@ -2990,9 +2945,7 @@ namespace DCRBL
             DataSet dsGenKey = null;
             int iEXTDCRId = -1;
             int iRequestId = -1;
-            string sGENOKeyFIlter = string.Empty;
             bool bPartCreation = false;
-            LevelManager.LevelSecurity sec = new LevelManager.LevelSecurity(ref oTools);
             try
             {
                 Shared.Enumerators.ChangeManagement.EDOC_STATUS eDocStat = Shared.Enumerators.ChangeManagement.EDOC_STATUS.eSYSTEM_ERROR;
@@ -3074,8 +3027,6 @@ namespace DCRBL
                     }
                     int.TryParse(_dsTemp.Tables[0].Rows[0]["GENO_KEY"].ToString(), out iGenoKey);
 
-                    WSecurity.Tools oSecTools = new WSecurity.Tools(ref oTools);
-
                     //Save in CR_OBJECTS Table
                     sSql[0] = " INSERT INTO CR_OBJECTS (CR_ID, OBJECT_ID, OBJECT_TYPE, INT_REV_NO , WF_TEAM_ID) VALUES (" +
                                         iDCRID + "," + drow["PART_ID"].ToString() + "," + (int)SecurLib.Nucleus_Objects.PART + "," +
@@ -3124,8 +3075,6 @@ namespace DCRBL
             int iRetVal = -1;
             string[] sSql = new string[1];
             string[] sNonQryString = new string[1];
-
-            string strRev = string.Empty;
             try
             {
                 if (!oDsRevDetails.Tables[0].Columns.Contains("NEXT_REVISION_NO") ||
@@ -3195,14 +3144,11 @@ namespace DCRBL
         /// <returns></returns>        
         private int CreateCR(int iObjectId, ref int iNewCRID, int iCatID, DataSet oDsReq, DataSet oDsCustom, ref string sErr)
         {
-            string[] sCRproperty = null;
             int iTempVal = 0;
             int Return = -1;
             int iSettingFlag = -1;
             int i_ShowDialog = -1;
-            string[] iaCustValues = new string[1];
             string[] sSQL = new string[1];
-            DataSet dsTempReq = new DataSet();
             DataSet dsSettings = new DataSet();
             try
             {
@@ -3337,7 +3283,6 @@ namespace DCRBL
                 {
                     for (int icnt = 0; icnt < oDsCustom.Tables[0].Rows.Count; icnt++)
                     {
-                        iaCustValues = null;
                         if (oDsCustom.Tables[0].Rows[icnt]["LOV_TYPE"].ToString().Equals("1"))
                         {
                             string[] iaTemp = oDsCustom.Tables[0].Rows[icnt]["CHAR_VALUE"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);

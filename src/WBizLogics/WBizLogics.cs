@@ -3,11 +3,6 @@ using System.Data;
 
 namespace WBizLogics
 {
-    /// <summary>BOM logic; the change-request code only creates it.</summary>
-    public class CBom
-    {
-    }
-
     public class CEnum
     {
         public enum ReturnCodes { FAILURE = -1, SUCCESS = 1 }

@@ -70,12 +70,4 @@ namespace WSecurity
             return false;
         }
     }
-
-    /// <summary>Security helpers; the change-request code only creates it.</summary>
-    public class Tools
-    {
-        public Tools(ref Shared.Tools roTools)
-        {
-        }
-    }
 }

@@ -550,11 +550,6 @@ namespace DCRBL
                                     iDCRCreationStatus = -1;
                                     throw new Exception(oTools.GetMessage("Generating CR reference number failed.\n\n", 305114));
                                 }
-                                if (dsChkMand.Tables[0].Rows.Count <= 0 || dsChkMand.Tables[0].Rows.Count != 1)
-                                {
-                                    iDCRCreationStatus = -1;
-                                    throw new Exception(oTools.GetMessage("Generating CR reference number failed.\n\n", 305114));
-                                }
                                 if (dsChkMand.Tables[3].Rows.Count <= 0 || dsChkMand.Tables[3].Rows.Count != 1)
                                 {
                                     iDCRCreationStatus = -1;
@@ -813,7 +808,6 @@ namespace DCRBL
                                 return -1;
                             }
                             iExtractedVal++;
-                            sAddString = string.Empty;
                             sAddString = iExtractedVal.ToString();
                             sAddString = sAddString.PadLeft(6, '0');
                             sDcrRefNo = oTools.LoginName + "_" + sAddString;
@@ -860,7 +854,6 @@ namespace DCRBL
             int iRows = 0;
             string[] strNonQryAry = new string[1];
             string[] sReturn = null;
-            string strSqlq = string.Empty;
             string strMailSubject = string.Empty;
             string strText = string.Empty;
             string strMailMessage = string.Empty;
@@ -869,7 +862,6 @@ namespace DCRBL
             string sObjType = string.Empty;
             int iObjType = -1;
             int iObjectId = -1;
-            sObjType = string.Empty;
 
             WBizLogics.CEnum.ReturnCodes eModuleRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             try
@@ -922,9 +914,6 @@ namespace DCRBL
                     " INNER JOIN  USER_MSTR ON SEC_MODULE_USER.LOGIN_NAME =USER_MSTR.LOGIN_NAME  where   " +
                     "MODULE_ID = 5"
                     + " and  CAN_EDIT = 1 ";
-                strSqlq = sSQL[0];
-                sSQL = new string[1];
-                sSQL[0] = strSqlq;
                 eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
                 int oNotify = GetDonotShowOptionForCR_Creation();
                 if (oNotify == 0)
@@ -1016,7 +1005,6 @@ namespace DCRBL
                                 strNonQryAry[iCnt] = " INSERT INTO MAIL_SUB_OBJECTS (MAIL_ID,SUB_OBJECT_TYPE,SUB_OBJECT_ID)  VALUES("
                                     + oMailTools.iMail_ID + "," + iObjType + "," + iObjectId + ")";
                             }
-                            iMailId = -1;
                             iMailId = oTools.ExecuteSQL(oTools.Native, strNonQryAry, ref sReturn, ref strErrMsg);
                         }
                         if (iMailId != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
@@ -1079,7 +1067,6 @@ namespace DCRBL
             WBizLogics.CEnum.ReturnCodes eModuleRetVal = WBizLogics.CEnum.ReturnCodes.FAILURE;
             string strErrMsg = string.Empty;
             int iRows = 0;
-            string strSqlq = string.Empty;
             string strMailSubject = string.Empty;
             string strMailMessage = string.Empty;
             string strPresDate = string.Empty;
@@ -1103,9 +1090,6 @@ namespace DCRBL
                         "INNER JOIN USER_MSTR ON CR_FORWARD_USERS.LOGIN_NAME =USER_MSTR.LOGIN_NAME where " +
                         "CR_ID = " + iDCR_ID;
 
-                strSqlq = sSQL[0];
-                sSQL = new string[1];
-                sSQL[0] = strSqlq;
                 eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
 
                 Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, Shared.NucleusEnumerators.Nucleus_Objects.CHANGE_MANAGEMENT);
@@ -1724,7 +1708,6 @@ namespace DCRBL
                     //Check whether any CN is against this document and it is unreleased.
                      if(iAutoCN > 0 && iCNRel==3) 
                      {
-                        drErrRow = null;
                         drErrRow = oDS.Tables[2].Select("OBJECT_ID=" + iObjID1);
                         if (drErrRow.Length > 0)
                         {
@@ -1759,7 +1742,6 @@ namespace DCRBL
                         drError["ERROR"] = string.Concat(drError["ERROR"], "You cannot revise Obsoleted Part.\r\n");
                         drError["DCR_STATUS"] = Shared.Enumerators.ChangeManagement.EDOC_STATUS.eSYSTEM_ERROR;
                     }
-                    drErrRow = null;
                     drErrRow = oDS.Tables[5].Select("OBJECT_ID=" + iObjID1);
                     if (drErrRow.Length > 0)
                     {
@@ -1773,7 +1755,6 @@ namespace DCRBL
                     }
                     if (oDS.Tables[1].Rows.Count > 0)
                     {
-                        drErrRow = null;
                         drErrRow = oDS.Tables[1].Select("OBJECT_ID=" + iObjID1);
                         if (drErrRow.Length > 0)
                         {
@@ -1921,7 +1902,6 @@ namespace DCRBL
                     //Check whether any CN is against this document and it is unreleased.
                     if(iAutoCN > 0 && iCNRel==3)
                     {
-                        drErrRow = null;
                         drErrRow = oDS.Tables[2].Select("OBJECT_ID=" + iObjID);
                         if (drErrRow.Length > 0)
                         {
@@ -1933,7 +1913,6 @@ namespace DCRBL
                             }
                         }
                     }
-                    drErrRow = null;
                     drErrRow = oDS.Tables[5].Select("OBJECT_ID=" + iObjID);
                     if (drErrRow.Length > 0)
                     {
@@ -1969,7 +1948,6 @@ namespace DCRBL
                     }
                     if (bIsFastTrack)
                     {
-                        iApprovedByCeo = -1;
                         sCEOErr = string.Empty;
                         iApprovedByCeo = CanFastrack(iObjID, ref sCEOErr);
                         if (iApprovedByCeo != 1)
@@ -1981,7 +1959,6 @@ namespace DCRBL
                     }
                     if (oDS.Tables[1].Rows.Count > 0)
                     {
-                        drErrRow = null;
                         drErrRow = oDS.Tables[1].Select("OBJECT_ID=" + iObjID);
                         if (drErrRow.Length > 0)
                         {
@@ -2146,7 +2123,6 @@ namespace DCRBL
                         for (int i1 = 0; i1 < oDsReq.Tables[0].Rows.Count; i1++)
                         {
                             dr = oDsReq.Tables[0].Rows[i1];
-                            dr = oDsReq.Tables[0].Rows[i1];
                             int.TryParse(dr["OBJECT_TYPE"].ToString(), out iObjectType);
 
                             if (oDsReq.Tables[0].Columns.Contains("TEAM_ID"))
@@ -2190,8 +2166,6 @@ namespace DCRBL
                                 oDsReq.Tables[0].Columns.Contains("IS_LCS_USER_REV_NO_OVERRIDEN")
                                 ))
                             {
-                                sSql[0] = string.Empty;
-
                                 sSql[0] = "UPDATE CR_OBJECTS SET " +
                                 " NEXT_REVISION_NO ='" + oTools.CompileSQL(dr["NEXT_REVISION_NO"].ToString()) + "'" +
                                 ",NEXT_USER_REV_NO_VALUE ='" +
@@ -2265,7 +2239,6 @@ namespace DCRBL
                             oRw = oDsReq.Tables[0].Rows[0];
                             for (int i = 0; i < oDsReq.Tables[0].Rows.Count; i++)
                             {
-                                oRw = null;
                                 oRw = oDsReq.Tables[0].Rows[i];
                                 int.TryParse(oRw["TEAM_ID"].ToString(), out iWfTeamId);
                                 if (iWfTeamId == 1)
@@ -3025,7 +2998,6 @@ namespace DCRBL
                     {
                         return -1;
                     }
-                    int.TryParse(_dsTemp.Tables[0].Rows[0]["GENO_KEY"].ToString(), out iGenoKey);
 
                     //Save in CR_OBJECTS Table
                     sSql[0] = " INSERT INTO CR_OBJECTS (CR_ID, OBJECT_ID, OBJECT_TYPE, INT_REV_NO , WF_TEAM_ID) VALUES (" +
@@ -3279,7 +3251,7 @@ namespace DCRBL
                         }
                     }
                 }
-                if (oDsCustom != null && oDsCustom.Tables[0].Rows.Count > 0 && oDsCustom.Tables[0].Rows.Count > 0)
+                if (oDsCustom != null && oDsCustom.Tables[0].Rows.Count > 0)
                 {
                     for (int icnt = 0; icnt < oDsCustom.Tables[0].Rows.Count; icnt++)
                     {

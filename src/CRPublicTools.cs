@@ -145,20 +145,20 @@ namespace DCRBL
                         }
                     }
 
-                    if (iObjType == 0)
+                    if (iObjType == (int)SecurLib.Nucleus_Objects.DOCUMENT)
                     {
                         eDocStat = CanHaveChangeRequestForDocument(iObj_Id, ref iDCRID, ref eDcrStatus);
-                        iObjectType = 0;
+                        iObjectType = (int)SecurLib.Nucleus_Objects.DOCUMENT;
                     }
-                    else if (iObjType == 8)
+                    else if (iObjType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)
                     {
                         eDocStat = CanHaveChangeRequestForBOM(iObj_Id, ref iDCRID, ref eDcrStatus);
-                        iObjectType = 8;
+                        iObjectType = (int)SecurLib.Nucleus_Objects.BOM_HEADER;
                     }
-                    else if (iObjType == 2)
+                    else if (iObjType == (int)SecurLib.Nucleus_Objects.PART)
                     {
                         eDocStat = CanHaveChangeRequestForPart(iObj_Id, ref iDCRID, ref eDcrStatus);
-                        iObjectType = 2;
+                        iObjectType = (int)SecurLib.Nucleus_Objects.PART;
                     }
                     #region TransactBlockBegin
                     iTrnStarted = oTools.DBTransaction("B", ref sErr);
@@ -237,14 +237,14 @@ namespace DCRBL
                     }
                     else
                     {
-                        if ((int)eDocStat == 0 || bIsForFastTrack)
+                        if (eDocStat == Shared.Enumerators.ChangeManagement.EDOC_STATUS.eCAN_ADD_DCR || bIsForFastTrack)
                         {
                             //Continue if No WF else error code return in that fun
-                            if (iObjectType == 0)//Documents.
+                            if (iObjectType == (int)SecurLib.Nucleus_Objects.DOCUMENT)//Documents.
                             {
                                 iRetVal = 1;
                             }
-                            else if (iObjectType == 8)//BOM.
+                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)//BOM.
                             {
                                 int iGenoKey = -1;
                                 sSql = new string[1];
@@ -331,7 +331,7 @@ namespace DCRBL
                                     throw new Exception("Failed to read Part Genealogy.");
                                 }
                             }
-                            else if (iObjectType == 2)//Part.
+                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.PART)//Part.
                             {
                                 int iGenoKey = -1;
                                 sSql = new string[1];
@@ -394,7 +394,7 @@ namespace DCRBL
                             {
                                 iDCRID = iDCR_ID;
 
-                                if (iObjType == 0)
+                                if (iObjType == (int)SecurLib.Nucleus_Objects.DOCUMENT)
                                 {
                                     sSql = new string[3];
                                     sSql[0] = "*,SELECT     CR_REF_NO  FROM CR_MST WHERE CR_ID = " + iDCRID;
@@ -406,7 +406,7 @@ namespace DCRBL
                                         " WHERE WR.OBJECT_TYPE = 'DOC' AND WR.OBJECT_ID = " + iObj_Id;
                                     iRetVal = oTools.GetData(oTools.Native, sSql, ref dsChkMand, ref sErr);
                                 }
-                                else if (iObjType == 8)
+                                else if (iObjType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)
                                 {
                                     sSql = new string[3];
                                     sSql[0] = "*,SELECT     CR_REF_NO  FROM CR_MST WHERE CR_ID = " + iDCRID;
@@ -418,7 +418,7 @@ namespace DCRBL
                                         " WHERE WR.OBJECT_TYPE = 'BOM' AND WR.OBJECT_ID = " + iObj_Id;
                                     iRetVal = oTools.GetData(oTools.Native, sSql, ref dsChkMand, ref sErr);
                                 }
-                                else if (iObjType == 2)
+                                else if (iObjType == (int)SecurLib.Nucleus_Objects.PART)
                                 {
                                     sSql = new string[3];
                                     sSql[0] = "*,SELECT     CR_REF_NO  FROM CR_MST WHERE CR_ID = " + iDCRID;
@@ -497,7 +497,7 @@ namespace DCRBL
                             }
                             else
                             {
-                                if (iObjType == 0)
+                                if (iObjType == (int)SecurLib.Nucleus_Objects.DOCUMENT)
                                 {
                                     sSql = new string[4];
                                     sSql[0] = "*,SELECT     COUNT(*) + 1 AS NEXT_DCR_REN_NO " +
@@ -511,7 +511,7 @@ namespace DCRBL
                                     sSql[3] = "*,Select TOP 1 CATEGORY_ID from CR_CATEGORY_MSTR";
                                     iRetVal = oTools.GetData(oTools.Native, sSql, ref dsChkMand, ref sErr);
                                 }
-                                else if (iObjType == 8)
+                                else if (iObjType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)
                                 {
                                     sSql = new string[4];
                                     sSql[0] = "*,SELECT     COUNT(*) + 1 AS NEXT_DCR_REN_NO " +
@@ -525,7 +525,7 @@ namespace DCRBL
                                     sSql[3] = "*,Select TOP 1 CATEGORY_ID from CR_CATEGORY_MSTR";
                                     iRetVal = oTools.GetData(oTools.Native, sSql, ref dsChkMand, ref sErr);
                                 }
-                                else if (iObjType == 2)
+                                else if (iObjType == (int)SecurLib.Nucleus_Objects.PART)
                                 {
                                     sSql = new string[4];
                                     sSql[0] = "*,SELECT     COUNT(*) + 1 AS NEXT_DCR_REN_NO " +
@@ -695,7 +695,7 @@ namespace DCRBL
                                             throw new Exception(sErr);
                                     }
                                 }
-                                if (iObjectType == 0)
+                                if (iObjectType == (int)SecurLib.Nucleus_Objects.DOCUMENT)
                                 {
                                     //UpdateRefObj
                                     AutoCreatePartObject(oRw, iObj_Id, iDCRID);
@@ -871,17 +871,17 @@ namespace DCRBL
                     foreach (DataRow oDtRow in oDtObjects.Rows)//Collect slash separated object types
                     {
                         int.TryParse(oDtRow["OBJECT_TYPE"].ToString(), out iObjType);
-                        if (iObjType == 0 && !sObjType.Contains("Document"))
+                        if (iObjType == (int)SecurLib.Nucleus_Objects.DOCUMENT && !sObjType.Contains("Document"))
                         {
                             if (sObjType.Trim().Length > 0) sObjType += "/";
                             sObjType += "Document";
                         }
-                        else if (iObjType == 8 && !sObjType.Contains("BOM"))
+                        else if (iObjType == (int)SecurLib.Nucleus_Objects.BOM_HEADER && !sObjType.Contains("BOM"))
                         {
                             if (sObjType.Trim().Length > 0) sObjType += "/";
                             sObjType += "BOM";
                         }
-                        else if (iObjType == 2 && !sObjType.Contains("Part"))
+                        else if (iObjType == (int)SecurLib.Nucleus_Objects.PART && !sObjType.Contains("Part"))
                         {
                             if (sObjType.Trim().Length > 0) sObjType += "/";
                             sObjType += "Part";
@@ -3311,7 +3311,7 @@ namespace DCRBL
                 {
                     //Added for common result window
                     Nucleus_GateWay.cUtilities oUtilities = new Nucleus_GateWay.cUtilities(ref oTools);
-                    if ((int)ReturnCode == -1 && oInputParam != null && oInputParam.Tables.Count > 1
+                    if (ReturnCode == SecurLib.ReturnCode_Nucleus.FAILURE && oInputParam != null && oInputParam.Tables.Count > 1
                         && oInputParam.Tables[1].Rows.Count > 1)
                     {
                         DataSet dsResult = new DataSet();
@@ -3349,7 +3349,7 @@ namespace DCRBL
                         }
                         return Return;
                     }
-                    else if ((int)ReturnCode == -1 && sErrMsg.Length > 0)
+                    else if (ReturnCode == SecurLib.ReturnCode_Nucleus.FAILURE && sErrMsg.Length > 0)
                     {
                         MessageBox.Show(sErrMsg, oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return -1;

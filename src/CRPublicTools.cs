@@ -4,7 +4,6 @@ using System.Data;
 using System.Globalization;
 using System.Windows.Forms;
 using MsgEng = WMsg.MsgManager;
-using ShsEngTools = Shared.Tools;
 using SecurLib = Shared.NucleusEnumerators;
 
 namespace DCRBL
@@ -13,7 +12,7 @@ namespace DCRBL
     {
         #region Member Variables
 
-        private ShsEngTools oTools;
+        private Shared.Tools oTools;
 
         private bool bForFastTrack = false;
         private Workflow.cWorkFlow oWorkflow;
@@ -67,7 +66,7 @@ namespace DCRBL
         /// <summary>
         /// This function will create new DCR added to existing DCR as per Input.
         /// </summary>
-        /// <param name="iDoc_ID">Document ID</param>
+        /// <param name="iObj_Id">Object ID</param>
         /// <param name="eDcrOrigin">Represents Origin of DCR</param>
         /// <param name="iDCR_ID">ID of the DCR if the iIsAddingToExistingDCR is 1 else this field can be left empty</param>
         /// <param name="oDsReq">Representes DCRs and nature of change Needed ,Cause code etc</param>
@@ -84,18 +83,17 @@ namespace DCRBL
             int iDCRCreationStatus = -1;
             int iRefCreationStatus = 0;
             int iDCRID = -1;
-            int j = 0;
             int iWfTeamId = 0;
             string sCommitInfo = "Creating New DCR failed...\n\n";
             string[] sSql;
             string[] sNonQryStrings = null;
             string[] strSqlArr = null;
             DataSet oDs = new DataSet();
-            DataSet dsTempRevSeriesId = null;
-            string strWFTwCurDate = "";
+            DataSet dsRequestId = null;
+            string strCurDate = "";
             string sDcrRefNo = "";
             int iRevisionNo = 0;
-            int iMaxCRID = -1;
+            int iRequestId = -1;
             string strSQLGenKey = string.Empty;
             int iRefGenKey = 0;
             Utilities.BOMTools oBomTools = new Utilities.BOMTools(ref oTools);
@@ -188,22 +186,22 @@ namespace DCRBL
                                 }
                                 sSql = new string[1];
                                 sSql[0] = "*, SELECT MAX(REQ_ID) AS REQ_ID FROM ((SELECT MAX(REQUEST_ID) AS REQ_ID FROM DCN_REQUEST_DET)  UNION (SELECT MAX(REQUEST_ID) AS REQ_ID FROM CR_REQUEST_DET)) MAX_TABLE ";
-                                iRetVal = oTools.GetData(oTools.Native, sSql, ref dsTempRevSeriesId, ref sErr);
+                                iRetVal = oTools.GetData(oTools.Native, sSql, ref dsRequestId, ref sErr);
                                 if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                                     throw new Exception("Unable to fetch request number.");
-                                if (dsTempRevSeriesId != null && dsTempRevSeriesId.Tables.Count > 0 && dsTempRevSeriesId.Tables[0].Rows.Count > 0)
+                                if (dsRequestId != null && dsRequestId.Tables.Count > 0 && dsRequestId.Tables[0].Rows.Count > 0)
                                 {
-                                    if (dsTempRevSeriesId.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
-                                        j = int.Parse(dsTempRevSeriesId.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
+                                    if (dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
+                                        iRequestId = int.Parse(dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
                                     else
-                                        j = 1;
+                                        iRequestId = 1;
                                     sSql = new string[1];
                                     sSql[0] = "INSERT INTO CR_REQUEST_DET(CR_ID," +
                                     "REQUEST_ID,REQUEST_BY,REQUEST_ON,LAST_EDITED_BY," +
                                     "LAST_EDITED_ON,DESC_OF_CHANGE_NEEDED," +
                                     "REASON_FOR_CHANGE,REQUEST_STATUS,CAUSE_CODE," +
                                     "PRIORITY,REQUEST_REMARKS,OBJECT_ID,OBJECT_TYPE)" +
-                                    " VALUES(" + oDRW["CR_ID"].ToString() + "," + j + ",'" +
+                                    " VALUES(" + oDRW["CR_ID"].ToString() + "," + iRequestId + ",'" +
                                     oTools.CompileSQL(oDRW["REQUEST_BY"].ToString()) + "','" + oTools.CompileSQL(oDRW["REQUEST_ON"].ToString()) + "','" +
                                     oTools.CompileSQL(oDRW["LAST_EDITED_BY"].ToString()) + "','" + oTools.CompileSQL(oDRW["LAST_EDITED_ON"].ToString()) + "','" +
                                     oTools.CompileSQL(oDRW["DESC_OF_CHANGE_NEEDED"].ToString()) + "','" +
@@ -440,7 +438,7 @@ namespace DCRBL
                                     iDCRCreationStatus = -1;
                                     throw new Exception(oTools.GetMessage("Retriving object details failed.\n\n", 305114));
                                 }
-                                if (oTools.GetDate(ref strWFTwCurDate, ref sErr) == -1)
+                                if (oTools.GetDate(ref strCurDate, ref sErr) == -1)
                                 {
                                     iDCRCreationStatus = -1;
                                     throw new Exception(sErr);
@@ -555,7 +553,7 @@ namespace DCRBL
                                     iDCRCreationStatus = -1;
                                     throw new Exception(oTools.GetMessage("Please define the CR category before creating CR.\n\n", 305114));
                                 }
-                                if (oTools.GetDate(ref strWFTwCurDate, ref sErr) == -1)
+                                if (oTools.GetDate(ref strCurDate, ref sErr) == -1)
                                 {
                                     iDCRCreationStatus = -1;
                                     throw new Exception(sErr);
@@ -665,15 +663,15 @@ namespace DCRBL
 
                                 sSql = new string[1];
                                 sSql[0] = "*, SELECT MAX(REQ_ID) AS REQ_ID FROM ((SELECT MAX(REQUEST_ID) AS REQ_ID FROM DCN_REQUEST_DET)  UNION (SELECT MAX(REQUEST_ID) AS REQ_ID FROM CR_REQUEST_DET)) MAX_TABLE ";
-                                iRetVal = oTools.GetData(oTools.Native, sSql, ref dsTempRevSeriesId, ref sErr);
+                                iRetVal = oTools.GetData(oTools.Native, sSql, ref dsRequestId, ref sErr);
                                 if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                                     throw new Exception("Unable to fetch request number.");
-                                if (dsTempRevSeriesId != null && dsTempRevSeriesId.Tables.Count > 0 && dsTempRevSeriesId.Tables[0].Rows.Count > 0)
+                                if (dsRequestId != null && dsRequestId.Tables.Count > 0 && dsRequestId.Tables[0].Rows.Count > 0)
                                 {
-                                    if (dsTempRevSeriesId.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
-                                        iMaxCRID = int.Parse(dsTempRevSeriesId.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
+                                    if (dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
+                                        iRequestId = int.Parse(dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
                                     else
-                                        iMaxCRID = 1;
+                                        iRequestId = 1;
                                     if (iIsAddingToExistingDCR == 1)
                                     {
                                         sSql = new string[1];
@@ -682,7 +680,7 @@ namespace DCRBL
                                         "LAST_EDITED_ON,DESC_OF_CHANGE_NEEDED," +
                                         "REASON_FOR_CHANGE,REQUEST_STATUS,CAUSE_CODE," +
                                         "PRIORITY,REQUEST_REMARKS,OBJECT_ID,OBJECT_TYPE)" +
-                                        " VALUES(" + iDCRID + "," + iMaxCRID + ",'" +
+                                        " VALUES(" + iDCRID + "," + iRequestId + ",'" +
                                         oTools.CompileSQL(oRw["REQUEST_BY"].ToString()) + "','" + oTools.CompileSQL(oRw["REQUEST_ON"].ToString()) + "','" +
                                         oTools.CompileSQL(oRw["LAST_EDITED_BY"].ToString()) + "','" + oTools.CompileSQL(oRw["LAST_EDITED_ON"].ToString()) + "','" +
                                         oTools.CompileSQL(oRw["DESC_OF_CHANGE_NEEDED"].ToString()) + "','" +
@@ -858,7 +856,7 @@ namespace DCRBL
             string strText = string.Empty;
             string strMailMessage = string.Empty;
             string strPresDate = string.Empty;
-            int iMailId = 0;
+            int iMailRetVal = 0;
             string sObjType = string.Empty;
             int iObjType = -1;
             int iObjectId = -1;
@@ -890,7 +888,7 @@ namespace DCRBL
                 }
 
                 Workflow.cWorkFlow oWF = new Workflow.cWorkFlow(ref oTools);
-                iMailId = oTools.GetDate(ref strPresDate, ref strErrMsg);
+                iMailRetVal = oTools.GetDate(ref strPresDate, ref strErrMsg);
                 if (iAddedtoExistingCR == 0)
                 {
                     strMailSubject = " CR " + sDCR_NO + " Created ";
@@ -915,10 +913,10 @@ namespace DCRBL
                     "MODULE_ID = 5"
                     + " and  CAN_EDIT = 1 ";
                 eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
-                int oNotify = GetDonotShowOptionForCR_Creation();
-                if (oNotify == 0)
+                int iNotify = GetDonotShowOptionForCR_Creation();
+                if (iNotify == 0)
                 {
-                    Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, Shared.NucleusEnumerators.Nucleus_Objects.CHANGE_MANAGEMENT);
+                    Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, SecurLib.Nucleus_Objects.CHANGE_MANAGEMENT);
                     oForm.IForDocUpdationMail = 1;
                     oForm.Text = " Send mail on CR creation/modification";
                     oForm.BShowMailConfigure = true;
@@ -936,7 +934,7 @@ namespace DCRBL
                     }
                     oForm.Dispose();
                 }
-                else if (oNotify == 2)
+                else if (iNotify == 2)
                 {
                     return 1;
                 }
@@ -991,8 +989,8 @@ namespace DCRBL
                     DataSet dsMailObjects = null;
                     strMessage = dsTemp.Tables[0].Rows[0]["MESSAGE"].ToString();
                     strSubject = dsTemp.Tables[0].Rows[0]["SUBJECT"].ToString();
-                    iMailId = oMailTools.SendMail(oTools.LoginName, dsTemp, strSubject, strMessage, dsMailObjects, 0, "DCR", iDCR_ID, Shared.Enumerators.Mail.ExternalMailList.DCR_CREATION, ref strErrMsg);
-                    if (iMailId == 1)
+                    iMailRetVal = oMailTools.SendMail(oTools.LoginName, dsTemp, strSubject, strMessage, dsMailObjects, 0, "DCR", iDCR_ID, Shared.Enumerators.Mail.ExternalMailList.DCR_CREATION, ref strErrMsg);
+                    if (iMailRetVal == 1)
                     {
                         strErrMsg = string.Empty;
                         if (oDtObjects != null && oDtObjects.Rows.Count > 0)
@@ -1005,9 +1003,9 @@ namespace DCRBL
                                 strNonQryAry[iCnt] = " INSERT INTO MAIL_SUB_OBJECTS (MAIL_ID,SUB_OBJECT_TYPE,SUB_OBJECT_ID)  VALUES("
                                     + oMailTools.iMail_ID + "," + iObjType + "," + iObjectId + ")";
                             }
-                            iMailId = oTools.ExecuteSQL(oTools.Native, strNonQryAry, ref sReturn, ref strErrMsg);
+                            iMailRetVal = oTools.ExecuteSQL(oTools.Native, strNonQryAry, ref sReturn, ref strErrMsg);
                         }
-                        if (iMailId != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
+                        if (iMailRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                             throw new Exception("Failed to update the send mail details");
                     }
                 }
@@ -1070,7 +1068,7 @@ namespace DCRBL
             string strMailSubject = string.Empty;
             string strMailMessage = string.Empty;
             string strPresDate = string.Empty;
-            int iMailId = 0;
+            int iMailRetVal = 0;
 
             List<string> lstMessage = new List<string>();
             string sObjType = string.Empty;
@@ -1078,7 +1076,7 @@ namespace DCRBL
             try
             {
                 Workflow.cWorkFlow oWF = new Workflow.cWorkFlow(ref oTools);
-                iMailId = oTools.GetDate(ref strPresDate, ref strErrMsg);
+                iMailRetVal = oTools.GetDate(ref strPresDate, ref strErrMsg);
                 strMailSubject = " CR " + sDCR_NO + " Submitted ";
                 lstMessage.Add(("CR " + (sDCR_NO.Length > 0 ? sDCR_NO + " " : "") + "has been submitted."));
                 lstMessage.Add(("Submitted by:" + oTools.LoginName));
@@ -1092,7 +1090,7 @@ namespace DCRBL
 
                 eModuleRetVal = WBizLogics.CAccessGateway.GetData(sSQL, ref oDsTmpUsers, ref strErrMsg, strMailSubject);
 
-                Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, Shared.NucleusEnumerators.Nucleus_Objects.CHANGE_MANAGEMENT);
+                Utilities.frmSelectUsers oForm = new Utilities.frmSelectUsers(ref oTools, ref oDsTmpUsers, strMailSubject, strMailMessage, SecurLib.Nucleus_Objects.CHANGE_MANAGEMENT);
                 oForm.Text = " Send mail on CR Submit";
                 oForm.IObjectId = iDCR_ID;
                 oForm.ShowDialog();
@@ -1149,8 +1147,8 @@ namespace DCRBL
                     DataSet dsMailObjects = null;
                     strMessage = dsTemp.Tables[0].Rows[0]["MESSAGE"].ToString();
                     strSubject = dsTemp.Tables[0].Rows[0]["SUBJECT"].ToString();
-                    iMailId = oMailTools.SendMail(oTools.LoginName, dsTemp, strSubject, strMessage, dsMailObjects, 0, "DCR", iDCR_ID, Shared.Enumerators.Mail.ExternalMailList.DCR_SUBMIT, ref strErrMsg);
-                    if (iMailId == -1)
+                    iMailRetVal = oMailTools.SendMail(oTools.LoginName, dsTemp, strSubject, strMessage, dsMailObjects, 0, "DCR", iDCR_ID, Shared.Enumerators.Mail.ExternalMailList.DCR_SUBMIT, ref strErrMsg);
+                    if (iMailRetVal == -1)
                     {
                         MessageBox.Show(strErrMsg, oTools.ApplicationName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
@@ -1684,7 +1682,7 @@ namespace DCRBL
                 oDtObjStat.Columns.Add("EXT_DCR_STATUS", typeof(int));
                 oDtObjStat.Columns.Add("ERROR", typeof(string));
                 oDtObjStat.PrimaryKey = new DataColumn[] { oDtObjStat.Columns["OBJECT_ID"], oDtObjStat.Columns["OBJECT_TYPE"] };
-                int iObjID1 = 0, iErrorFound = 0;
+                int iObjID = 0, iErrorFound = 0;
                 DataRow[] drObj = null, drErrRow = null;
                 DataRow drError = null;
                 int iAutoCN = 0, iCNRel = 0;
@@ -1696,8 +1694,8 @@ namespace DCRBL
                 for (int iCnt = 0; iCnt < oDS.Tables[0].Rows.Count; iCnt++)
                 {
                     iErrorFound = 0;
-                    int.TryParse(oDS.Tables[0].Rows[iCnt]["PART_ID"].ToString(), out iObjID1);
-                    drObj = oDtObjStat.Select(" OBJECT_ID=" + iObjID1 + " and OBJECT_TYPE=2");
+                    int.TryParse(oDS.Tables[0].Rows[iCnt]["PART_ID"].ToString(), out iObjID);
+                    drObj = oDtObjStat.Select(" OBJECT_ID=" + iObjID + " and OBJECT_TYPE=2");
                     drError = null;
                     if (drObj.Length > 0)
                     {
@@ -1708,7 +1706,7 @@ namespace DCRBL
                     //Check whether any CN is against this document and it is unreleased.
                      if(iAutoCN > 0 && iCNRel==3) 
                      {
-                        drErrRow = oDS.Tables[2].Select("OBJECT_ID=" + iObjID1);
+                        drErrRow = oDS.Tables[2].Select("OBJECT_ID=" + iObjID);
                         if (drErrRow.Length > 0)
                         {
                             if (int.Parse(drErrRow[0]["CNT"].ToString()) > 0)
@@ -1742,7 +1740,7 @@ namespace DCRBL
                         drError["ERROR"] = string.Concat(drError["ERROR"], "You cannot revise Obsoleted Part.\r\n");
                         drError["DCR_STATUS"] = Shared.Enumerators.ChangeManagement.EDOC_STATUS.eSYSTEM_ERROR;
                     }
-                    drErrRow = oDS.Tables[5].Select("OBJECT_ID=" + iObjID1);
+                    drErrRow = oDS.Tables[5].Select("OBJECT_ID=" + iObjID);
                     if (drErrRow.Length > 0)
                     {
                         if (int.Parse(oDS.Tables[0].Rows[iCnt]["PART_STATUS"].ToString())
@@ -1755,7 +1753,7 @@ namespace DCRBL
                     }
                     if (oDS.Tables[1].Rows.Count > 0)
                     {
-                        drErrRow = oDS.Tables[1].Select("OBJECT_ID=" + iObjID1);
+                        drErrRow = oDS.Tables[1].Select("OBJECT_ID=" + iObjID);
                         if (drErrRow.Length > 0)
                         {
                             drError["EXT_DCR_ID"] = int.Parse(drErrRow[0]["CR_ID"].ToString());
@@ -1798,8 +1796,8 @@ namespace DCRBL
             string[] strQry;
             DataSet oDS = null;
             string strfilter = string.Empty, strObjID = string.Empty;
-            int iApprovedByCeo = -1;
-            string sCEOErr = string.Empty;
+            int iCanFastTrack = -1;
+            string sFastTrackErr = string.Empty;
             oDtObjStat = new DataTable();
 
             try
@@ -1948,12 +1946,12 @@ namespace DCRBL
                     }
                     if (bIsFastTrack)
                     {
-                        sCEOErr = string.Empty;
-                        iApprovedByCeo = CanFastrack(iObjID, ref sCEOErr);
-                        if (iApprovedByCeo != 1)
+                        sFastTrackErr = string.Empty;
+                        iCanFastTrack = CanFastrack(iObjID, ref sFastTrackErr);
+                        if (iCanFastTrack != 1)
                         {
                             iErrorFound = 1;
-                            drError["ERROR"] = string.Concat(drError["ERROR"], sCEOErr, "\r\n");
+                            drError["ERROR"] = string.Concat(drError["ERROR"], sFastTrackErr, "\r\n");
                             drError["DCR_STATUS"] = Shared.Enumerators.ChangeManagement.EDOC_STATUS.eSYSTEM_ERROR;
                         }
                     }
@@ -2001,7 +1999,7 @@ namespace DCRBL
             int iRetVal = -1;
             string[] strQry = new string[1];
             DataSet dsSQLSet = new DataSet();
-            int iCEOFlag = -1;
+            int iFastTrackRevisable = -1;
 
             try
             {
@@ -2013,19 +2011,19 @@ namespace DCRBL
                 if (iRetVal == (int)SecurLib.ReturnCode_Nucleus.SUCCESS && dsSQLSet != null &&
                     dsSQLSet.Tables.Count > 0 && dsSQLSet.Tables[0].Rows.Count > 0)
                 {
-                    int.TryParse(Convert.ToString(dsSQLSet.Tables[0].Rows[0]["FAST_TRACK_REVISABLE"]), out iCEOFlag);
+                    int.TryParse(Convert.ToString(dsSQLSet.Tables[0].Rows[0]["FAST_TRACK_REVISABLE"]), out iFastTrackRevisable);
                 }
-                if (iCEOFlag == 0)
+                if (iFastTrackRevisable == 0)
                 {
                     sErr = MsgEng.GetMessage("M_5352");
                 }
             }
             catch (Exception ex)
             {
-                iCEOFlag = -1;
+                iFastTrackRevisable = -1;
                 sErr = (MsgEng.GetMessage("M_5854")) + ex.Message;
             }
-            return iCEOFlag;
+            return iFastTrackRevisable;
         }
         /// <summary>
         /// This function will create new DCR added to existing DCR as per Input.
@@ -2095,17 +2093,17 @@ namespace DCRBL
                             oDtDelSqls.AcceptChanges();
                         }
                     }
-                    int iGENOKeyRel = 0;
+                    int iCategoryId = 0;
                     sSql[0] = "*,Select TOP 1 CATEGORY_ID from CR_CATEGORY_MSTR";
                     iRetVal = oTools.GetData(oTools.Native, sSql, ref dsTemp, ref sErr);
                     if (iRetVal == (int)SecurLib.ReturnCode_Nucleus.SUCCESS && dsTemp != null && dsTemp.Tables.Count > 0 && dsTemp.Tables[0].Rows.Count > 0)
                     {
-                        int.TryParse(dsTemp.Tables[0].Rows[0]["CATEGORY_ID"].ToString(), out iGENOKeyRel);
+                        int.TryParse(dsTemp.Tables[0].Rows[0]["CATEGORY_ID"].ToString(), out iCategoryId);
                     }
                     iTrnStarted = oTools.DBTransaction("B", ref sErr);
                     if (iIsAddingToExistingDCR == 0)
                     {
-                        iRetVal = CreateCR(0, ref iDCRID, iGENOKeyRel, oDsReq, dsChkMandCustPropComb, ref sErr);
+                        iRetVal = CreateCR(0, ref iDCRID, iCategoryId, oDsReq, dsChkMandCustPropComb, ref sErr);
                         if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                             return -1;
                     }
@@ -2707,12 +2705,12 @@ namespace DCRBL
                 iRetVal1 = 1;
                 return iRetVal1;
             }
-            catch (Exception os)
+            catch (Exception oEx)
             {
                 iRetVal = -2;
                 try
                 {
-                    oTools.ErrorLog(os.ToString(), os.Message, "", "CRPublicTools", "DCRBL");
+                    oTools.ErrorLog(oEx.ToString(), oEx.Message, "", "CRPublicTools", "DCRBL");
                 }
                 catch { }
             }
@@ -2834,18 +2832,18 @@ namespace DCRBL
         /// <summary>
         /// This function veryfies whether the entered cause code is already using in the database
         /// </summary>
-        /// <param name="sCauseCode"></param>
+        /// <param name="iCauseCode"></param>
         /// <returns></returns>
-        public int Can_DeleteCauseCode(int sCauseCode)
+        public int Can_DeleteCauseCode(int iCauseCode)
         {
             int iRetVal = -1;
             string sErr = "";
             string[] strQry;
             strQry = new string[3];
             DataSet oDS = new DataSet();
-            strQry[0] = "*,SELECT count(*) FROM CR_REQUEST_DET WHERE CAUSE_CODE= " + sCauseCode;
-            strQry[1] = "*,SELECT count(*) FROM DCN_REQUEST_DET WHERE CAUSE_CODE= " + sCauseCode;
-            strQry[2] = "*,SELECT count(*) FROM CAUSE_CODE_MSTR WHERE CAUSE_CODE= " + sCauseCode;
+            strQry[0] = "*,SELECT count(*) FROM CR_REQUEST_DET WHERE CAUSE_CODE= " + iCauseCode;
+            strQry[1] = "*,SELECT count(*) FROM DCN_REQUEST_DET WHERE CAUSE_CODE= " + iCauseCode;
+            strQry[2] = "*,SELECT count(*) FROM CAUSE_CODE_MSTR WHERE CAUSE_CODE= " + iCauseCode;
             try
             {
                 iRetVal = oTools.GetData(oTools.Native, strQry, ref oDS, ref sErr);
@@ -2866,11 +2864,11 @@ namespace DCRBL
         /// <summary>
         /// This function veryfies whether the entered change narrator is already using in the database
         /// </summary>
-        /// <param name="sDcn"></param>
-        /// <param name="SDcr"></param>
+        /// <param name="iDcn"></param>
+        /// <param name="iDcr"></param>
         /// <param name="sChangeNarr"></param>
         /// <returns></returns>
-        public int Can_DeleteChangeNarator(int sDcn, int SDcr, string sChangeNarr)
+        public int Can_DeleteChangeNarator(int iDcn, int iDcr, string sChangeNarr)
         {
             int iRetVal = -1;
             string sErr = "";
@@ -2914,8 +2912,8 @@ namespace DCRBL
             int iRetVal = -1;
             string sErr = "";
             int iGenoKey = 0;
-            string[] iStringInsert = null;
-            DataSet dsGenKey = null;
+            string[] sNonQryStrings = null;
+            DataSet dsRequestId = null;
             int iEXTDCRId = -1;
             int iRequestId = -1;
             bool bPartCreation = false;
@@ -3004,16 +3002,16 @@ namespace DCRBL
                                         iDCRID + "," + drow["PART_ID"].ToString() + "," + (int)SecurLib.Nucleus_Objects.PART + "," +
                                         drow["INT_REV_NO"].ToString() +
                                         ",0)";
-                    iRetVal = oTools.ExecuteSQL(oTools.Native, sSql, ref iStringInsert, ref sErr);
+                    iRetVal = oTools.ExecuteSQL(oTools.Native, sSql, ref sNonQryStrings, ref sErr);
                     if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS) throw new Exception(sErr);
                     sSql[0] = "*, SELECT MAX(REQ_ID) AS REQ_ID FROM ((SELECT MAX(REQUEST_ID) AS REQ_ID FROM DCN_REQUEST_DET)  UNION (SELECT MAX(REQUEST_ID) AS REQ_ID FROM CR_REQUEST_DET)) MAX_TABLE ";
-                    iRetVal = oTools.GetData(oTools.Native, sSql, ref dsGenKey, ref sErr);
+                    iRetVal = oTools.GetData(oTools.Native, sSql, ref dsRequestId, ref sErr);
                     if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS)
                         throw new Exception("Unable to fetch request number.");
-                    if (dsGenKey != null && dsGenKey.Tables.Count > 0 && dsGenKey.Tables[0].Rows.Count > 0)
+                    if (dsRequestId != null && dsRequestId.Tables.Count > 0 && dsRequestId.Tables[0].Rows.Count > 0)
                     {
-                        if (dsGenKey.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
-                            iRequestId = int.Parse(dsGenKey.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
+                        if (dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString() != "")
+                            iRequestId = int.Parse(dsRequestId.Tables[0].Rows[0]["REQ_ID"].ToString()) + 1;
                         else
                             iRequestId = 1;
                         sSql[0] = "INSERT INTO CR_REQUEST_DET(CR_ID," +
@@ -3029,7 +3027,7 @@ namespace DCRBL
                         roDRow["CAUSE_CODE"] + "," + roDRow["PRIORITY"] + ",'" +
                         oTools.CompileSQL(roDRow["REQUEST_REMARKS"].ToString()) + "'," +
                         drow["PART_ID"].ToString() + ",2)";
-                        iRetVal = oTools.ExecuteSQL(oTools.Native, sSql, ref iStringInsert, ref sErr);
+                        iRetVal = oTools.ExecuteSQL(oTools.Native, sSql, ref sNonQryStrings, ref sErr);
                         if (iRetVal != (int)SecurLib.ReturnCode_Nucleus.SUCCESS) throw new Exception(sErr);
                     }
                 }
@@ -3257,10 +3255,10 @@ namespace DCRBL
                     {
                         if (oDsCustom.Tables[0].Rows[icnt]["LOV_TYPE"].ToString().Equals("1"))
                         {
-                            string[] iaTemp = oDsCustom.Tables[0].Rows[icnt]["CHAR_VALUE"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                            if (iaTemp.Length > 0)
+                            string[] sCharValues = oDsCustom.Tables[0].Rows[icnt]["CHAR_VALUE"].ToString().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                            if (sCharValues.Length > 0)
                             {
-                                foreach (string sValues in iaTemp)
+                                foreach (string sValues in sCharValues)
                                 {
 
                                     oRw = oInputParam.Tables["CR_CUSTOM_PROPERTY"].NewRow();

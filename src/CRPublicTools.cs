@@ -238,11 +238,11 @@ namespace DCRBL
                         if (eDocStat == Shared.Enumerators.ChangeManagement.EDOC_STATUS.eCAN_ADD_DCR || bIsForFastTrack)
                         {
                             //Continue if No WF else error code return in that fun
-                            if (iObjectType == (int)SecurLib.Nucleus_Objects.DOCUMENT)//Documents.
+                            if (iObjectType == (int)SecurLib.Nucleus_Objects.DOCUMENT)
                             {
                                 iRetVal = 1;
                             }
-                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)//BOM.
+                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.BOM_HEADER)
                             {
                                 int iGenoKey = -1;
                                 sSql = new string[1];
@@ -329,7 +329,7 @@ namespace DCRBL
                                     throw new Exception("Failed to read Part Genealogy.");
                                 }
                             }
-                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.PART)//Part.
+                            else if (iObjectType == (int)SecurLib.Nucleus_Objects.PART)
                             {
                                 int iGenoKey = -1;
                                 sSql = new string[1];
